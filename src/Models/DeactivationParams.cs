@@ -1,0 +1,8 @@
+namespace CloudServices.Models
+{
+  public class DeactivationParams
+  {
+    public string SerialNumber { get; set; }
+    public string MachineKey { get; set; }
+  }
+}

@@ -1,0 +1,7 @@
+namespace CloudServices.Models
+{
+  public class ServerInfo
+  {
+    public bool IsAlive { get; set; }
+  }
+}

@@ -1,0 +1,7 @@
+namespace CloudServices.Models
+{
+  public class UserToken
+  {
+    public string Token { get; set; }
+  }
+}
