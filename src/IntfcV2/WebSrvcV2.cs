@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ILVSLib;
-using ILStandardLIB;
 using Newtonsoft.Json;
 using RestSharp;
 using CloudServices.Models;
