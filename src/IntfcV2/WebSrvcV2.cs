@@ -265,7 +265,7 @@ namespace CloudServices.IntfcV2
     [SecuritySafeCritical]
     public override Downloadable DownloadableSaveFile(VarBinaryAux varBinaryAux)
     {
-      var resp = GetResponse<VarBinaryAux>("api/Downloadable/SaveFile", true, varBinaryAux);
+      var resp = GetResponse<Downloadable>("api/Downloadable/SaveFile", true, varBinaryAux);
       if (resp.Item2 == null)
         return resp.Item1 as Downloadable;
       else
@@ -425,9 +425,9 @@ namespace CloudServices.IntfcV2
       var ResClient = new RestClient(m_BaseUrl);
       var ResRequest = new RestRequest("/api/Downloadable/UploadFile", Method.POST);
       ResRequest.RequestFormat = DataFormat.Json;
-      
+      ResRequest.AddFile("file", fileName);
       var resp = ResClient.Execute(ResRequest);
-      return true;
+      return resp.IsSuccessful;
     }
 
     private void ThrowErr(alcError err)
