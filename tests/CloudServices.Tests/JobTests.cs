@@ -96,7 +96,7 @@ namespace CloudServices.Tests
       Assert.Equal(OrderType.otConcurrent, m_Srvc.LoadOrder_V2(order.Id).OrderType);
       Assert.Equal(order.Id, m_Srvc.LoadOrder_V2(order.SerialNumber).Id);
       Assert.Equal(1, m_Srvc.DeleteOrder_V2(order.Id));
-      Assert.ThrowsAny<Exception>(() => m_Srvc.LoadOrder_V2(order.Id));
+      Assert.Equal("Not Found", Assert.ThrowsAny<Exception>(() => m_Srvc.LoadOrder_V2(order.Id)).Message);
     }
 
     [Fact]
@@ -113,7 +113,8 @@ namespace CloudServices.Tests
     {
       m_Srvc.UserSave(new User { Email = "ann@example.com", Password = "secret" });
       Assert.False(string.IsNullOrEmpty(m_Srvc.UserLogin(new User { Email = "ann@example.com", Password = "secret" }).Token));
-      Assert.ThrowsAny<Exception>(() => m_Srvc.UserLogin(new User { Email = "ann@example.com", Password = "wrong" }));
+      var refusal = Assert.ThrowsAny<Exception>(() => m_Srvc.UserLogin(new User { Email = "ann@example.com", Password = "wrong" }));
+      Assert.Equal("Email or password refused", refusal.Message);
     }
 
     [Fact]
@@ -166,10 +167,13 @@ namespace CloudServices.Tests
     public void TableSync()
     {
       var table = Controller.GetDataTable(new List<ContactUs>(), "alcContactUs");
+      table.Rows.Add(table.NewRow());
+      table.AcceptChanges();
       var row = table.NewRow();
       row["Name"] = "Synced";
       table.Rows.Add(row);
-      WebSrvcLibV2.UpdateList(typeof(ContactUs), table, Controller.GetController("alcContactUs").UpdateMethod);
+      var sent = WebSrvcLibV2.UpdateList(typeof(ContactUs), table, Controller.GetController("alcContactUs").UpdateMethod);
+      Assert.Equal("Synced", ((ContactUs)Assert.Single(sent)).Name);
       Assert.Contains(m_Srvc.Load(new List<ContactUs>(), "ContactUs_LoadList"), c => c.Name == "Synced");
     }
   }
