@@ -74,6 +74,10 @@ namespace LicensingApi
         case "ContactUs/Add":
           return (200, Save(ctrl, ReadBody<JObject>(req)));
         case "Order/Load":
+          var order = (JObject)Where(ctrl, "Id", arg("Id")).FirstOrDefault()?.DeepClone();
+          if (order != null)
+            order["OrderActivations"] = new JArray(Where("SNActivation", "SerialNumber", (string)order["SerialNumber"]));
+          return Found(order);
         case "Downloadable/GetById":
           return Found(Where(ctrl, "Id", arg("Id")).FirstOrDefault());
         case "Order/LoadBySN":

@@ -93,7 +93,11 @@ namespace CloudServices.Tests
     {
       var order = m_Srvc.SaveOrder_V2(new OrderViewModel { SerialNumber = Guid.NewGuid(), FirstName = "Ann", OrderType = OrderType.otConcurrent });
       Assert.NotEqual(0, order.Id);
-      Assert.Equal(OrderType.otConcurrent, m_Srvc.LoadOrder_V2(order.Id).OrderType);
+      m_Srvc.Update(new List<SNActivation> { new SNActivation { SerialNumber = order.SerialNumber, MachineKey = "M1" },
+        new SNActivation { SerialNumber = Guid.NewGuid(), MachineKey = "M2" } }, "SNActivation_SaveList");
+      var loaded = m_Srvc.LoadOrder_V2(order.Id);
+      Assert.Equal(OrderType.otConcurrent, loaded.OrderType);
+      Assert.Equal("M1", Assert.Single(loaded.OrderActivations).MachineKey);
       Assert.Equal(order.Id, m_Srvc.LoadOrder_V2(order.SerialNumber).Id);
       Assert.Equal(1, m_Srvc.DeleteOrder_V2(order.Id));
       Assert.Equal("Not Found", Assert.ThrowsAny<Exception>(() => m_Srvc.LoadOrder_V2(order.Id)).Message);
