@@ -78,7 +78,7 @@ namespace CloudServices.IntfcV1
       DataRow dr = dtPrms.NewRow();
 
       for (int i = 0; i < Name.Length; i++)
-        dr[i] = Encrypt(pVal[i]);
+        dr[i] = pType[i] == "I" ? (object)pVal[i] : Encrypt(pVal[i]);
 
       dtPrms.Rows.Add(dr);
 

@@ -92,9 +92,8 @@ namespace CloudServices.IntfcV2
                   v = val.Value<string>();
                 break;
             }
-            // A JSON property with no matching property on the target type makes GetProperty
-            // return null, so SetValue throws here.
-            res.GetType().GetProperty(prop.Name).SetValue(res, v, null);
+            // A JSON property with no matching property on the target type is skipped.
+            res.GetType().GetProperty(prop.Name)?.SetValue(res, v, null);
           }
         }
         return res;

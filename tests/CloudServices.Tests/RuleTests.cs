@@ -45,7 +45,7 @@ namespace CloudServices.Tests
     public void ToTypeRejectsOtherInput()
     {
       Assert.Null(WebSrvcLibV2.ToType("text", typeof(Order)));
-      Assert.ThrowsAny<Exception>(() => WebSrvcLibV2.ToType(new JObject { ["NoSuchField"] = 1 }, typeof(Order)));
+      Assert.Equal(7, ((Order)WebSrvcLibV2.ToType(new JObject { ["Id"] = 7, ["OrderActivations"] = null }, typeof(Order))).Id);
       var list = WebSrvcLibV2.GetList(typeof(Order), new List<object> { new JObject { ["Id"] = 1 }, "text" });
       Assert.Equal(1, ((Order)Assert.Single(list)).Id);
       Assert.Null(WebSrvcLibV2.UpdateList(typeof(ContactUs), new System.Data.DataTable(), ""));
