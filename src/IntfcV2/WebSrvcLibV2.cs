@@ -53,7 +53,7 @@ namespace CloudServices.IntfcV2
       var res = GetObject(type);
 
       // Only JObject input is converted; any other object returns null.
-      if(obj is Newtonsoft.Json.Linq.JObject jObj)
+      if(obj is JObject jObj)
       {
         foreach (JToken token in jObj.Children())
         {
@@ -67,10 +67,10 @@ namespace CloudServices.IntfcV2
                 v = val.Value<bool>();
                 break;
               case JTokenType.Date:
-                v = val.Value<System.DateTime>();
+                v = val.Value<DateTime>();
                 break;
               case JTokenType.Guid:
-                v = val.Value<System.Guid>();
+                v = val.Value<Guid>();
                 break;
               case JTokenType.Integer:
                 v = val.Value<int>();
@@ -87,7 +87,7 @@ namespace CloudServices.IntfcV2
                 break;
               case JTokenType.String:
                 if( ilLIB.IsGuid(val.Value<string>()))
-                  v = new System.Guid(val.Value<string>());
+                  v = new Guid(val.Value<string>());
                 else
                   v = val.Value<string>();
                 break;

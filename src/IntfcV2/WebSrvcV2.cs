@@ -36,8 +36,8 @@ namespace CloudServices.IntfcV2
         foreach (var p in prms)
           ResRequest.AddQueryParameter(p.Key, p.Value);
       }
-      if (WebSrvcV2.m_UserToken != null)
-        ResRequest.AddHeader("Authorization", "Bearer " +WebSrvcV2.m_UserToken.Token);
+      if (m_UserToken != null)
+        ResRequest.AddHeader("Authorization", "Bearer " + m_UserToken.Token);
       var resp = isPost ? ResClient.Post(ResRequest) : ResClient.Get(ResRequest);
       switch ((int)resp.StatusCode / 100)
       {
@@ -142,11 +142,11 @@ namespace CloudServices.IntfcV2
     }
 
     [SecuritySafeCritical]
-    public override CloudServices.ViewModel.OrderViewModel SaveOrder_V2(ViewModel.OrderViewModel order)
+    public override ViewModel.OrderViewModel SaveOrder_V2(ViewModel.OrderViewModel order)
     {
       var resp = GetResponse<ViewModel.OrderViewModel>("api/Order/Save", true, order);
       if (resp.Item2 == null)
-        return resp.Item1 as CloudServices.ViewModel.OrderViewModel;
+        return resp.Item1 as ViewModel.OrderViewModel;
       else
       {
         ThrowErr(resp.Item2);
@@ -156,11 +156,11 @@ namespace CloudServices.IntfcV2
 
 
     [SecuritySafeCritical]
-    public override CloudServices.ViewModel.OrderViewModel LoadOrder_V2(int id)
+    public override ViewModel.OrderViewModel LoadOrder_V2(int id)
     {
       var resp = GetResponse<ViewModel.OrderViewModel>($"api/Order/Load?Id={id}", false);
       if (resp.Item2 == null)
-        return resp.Item1 as CloudServices.ViewModel.OrderViewModel;
+        return resp.Item1 as ViewModel.OrderViewModel;
       else
       {
         ThrowErr(resp.Item2);
@@ -173,7 +173,7 @@ namespace CloudServices.IntfcV2
     {
       var resp = GetResponse<Order>($"api/Order/LoadBySN?SN={sn}", false);
       if (resp.Item2 == null)
-        return resp.Item1 as CloudServices.Models.Order;
+        return resp.Item1 as Order;
       else
       {
         ThrowErr(resp.Item2);
@@ -227,7 +227,7 @@ namespace CloudServices.IntfcV2
       if (resp.Item2 == null)
       {
         m_UserToken = resp.Item1 as UserToken;
-        return resp.Item1 as UserToken;
+        return m_UserToken;
       }
       else
       {
