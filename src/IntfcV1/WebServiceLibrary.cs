@@ -35,17 +35,13 @@ namespace CloudServices.IntfcV1
         TripleDESCryptoServiceProvider tdes = new TripleDESCryptoServiceProvider();
         MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
 
-        byte[] temp;
         UTF8Encoding utf8encoder = new UTF8Encoding();
-        temp = md5.ComputeHash(utf8encoder.GetBytes(Key));
-        md5 = null;
-        tdes.Key = temp;
+        tdes.Key = md5.ComputeHash(utf8encoder.GetBytes(Key));
         tdes.Mode = CipherMode.ECB;
 
         byte[] InputByteArray = utf8encoder.GetBytes(PlainText);
         string s = System.Convert.ToBase64String(tdes.CreateEncryptor().TransformFinalBlock(InputByteArray, 0, InputByteArray.Length));
-        string s2 = s.Replace('/', '$');
-        return s2;
+        return s.Replace('/', '$');
       }
       catch
       {
